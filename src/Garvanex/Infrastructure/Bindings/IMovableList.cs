@@ -1,0 +1,11 @@
+/*
+ * List that can move an element from one index to another.
+ */
+namespace Garvanex.Infrastructure.Bindings;
+
+using System.Collections;
+
+public interface IMovableList : IList
+{
+    void Move(int sourceIndex, int destinationIndex);
+}

@@ -1,0 +1,13 @@
+/*
+ * Exception categories; Unknown is the zero default.
+ */
+namespace Garvanex.Infrastructure.Exceptions;
+
+public enum GarvanexExceptionType
+{
+    Unknown,
+
+    CsResult,
+
+    DialogForNonUiApp,
+}
