@@ -53,6 +53,32 @@ namespace Garvanex.Infrastructure.Bindings
             }
         }
 
+        /// <summary>
+        /// Starts synchronization.
+        /// </summary>
+        public void Start()
+        {
+            if (IsRunning) return;
+
+            IsRunning = true;
+
+            _source.ListChanged += SourceListChanged;
+
+            Reset();
+        }
+
+        /// <summary>
+        /// Stops synchronization.
+        /// </summary>
+        public void Stop()
+        {
+            if (!IsRunning) return;
+
+            IsRunning = false;
+
+            _source.ListChanged -= SourceListChanged;
+        }
+
         public event EventHandler<BindingListChangedEventArgs<T2>> TargetListChanged;
 
         protected virtual void OnTargetListChanged(BindingListChangedEventArgs<T2> e)
@@ -99,7 +125,7 @@ namespace Garvanex.Infrastructure.Bindings
                     break;
 
                 case ListChangedType.ItemMoved:
-                    T2 ed = _updater != null ? _updater(e.NewIndex) : _target[e.NewIndex];
+                    T2 ed = _updater != null ? _updater(e.NewIndex) : _target[e.OldIndex];
 
                     _target.RemoveAt(e.OldIndex);
                     _target.Insert(e.NewIndex, ed);

@@ -112,7 +112,7 @@ namespace Garvanex.Infrastructure.Bindings
                     break;
 
                 case ListChangedType.ItemMoved:
-                    object ed = _updater != null ? _updater(e.NewIndex) : _target[e.NewIndex];
+                    object ed = _updater != null ? _updater(e.NewIndex) : _target[e.OldIndex];
 
                     _target.RemoveAt(e.OldIndex);
                     _target.Insert(e.NewIndex, ed);

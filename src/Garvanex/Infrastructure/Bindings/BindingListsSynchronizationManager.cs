@@ -49,6 +49,27 @@ namespace Garvanex.Infrastructure.Bindings
 
 		public bool IsUpdating { get; private set; }
 
+		public void Start()
+		{
+			if (IsRunning)
+				return;
+
+			IsRunning = true;
+			_source.ListChanged += SourceListChanged;
+			_target.ListChanged += TargetListChanged;
+			ResetTarget();
+		}
+
+		public void Stop()
+		{
+			if (!IsRunning)
+				return;
+
+			IsRunning = false;
+			_source.ListChanged -= SourceListChanged;
+			_target.ListChanged -= TargetListChanged;
+		}
+
 		public void ResetTarget()
 		{
 			if (IsUpdating)
@@ -105,7 +126,7 @@ namespace Garvanex.Infrastructure.Bindings
 					break;
 
 				case ListChangedType.ItemMoved:
-					var movedItem = updater != null ? updater(e.NewIndex) : targetList[e.NewIndex];
+					var movedItem = updater != null ? updater(e.NewIndex) : targetList[e.OldIndex];
 
 					targetList.RemoveAt(e.OldIndex);
 

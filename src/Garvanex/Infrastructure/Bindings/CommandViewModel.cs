@@ -69,6 +69,14 @@ namespace Garvanex.Infrastructure.Bindings
 
         protected void NotifyCommands()
         {
+            foreach (var property in GetType().GetProperties())
+            {
+                if (typeof(Commands.ICommand).IsAssignableFrom(property.PropertyType) && property.GetIndexParameters().Length == 0
+                    && property.GetValue(this) is Commands.IRaiseCanExecuteChanged command && command.CanRaiseCanExecuteChanged)
+                {
+                    command.RaiseCanExecuteChanged();
+                }
+            }
         }
 
         protected override void NotifyProperties(bool force = false)

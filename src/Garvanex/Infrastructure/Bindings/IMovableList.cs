@@ -5,7 +5,7 @@ namespace Garvanex.Infrastructure.Bindings;
 
 using System.Collections;
 
-public interface IMovableList : IList
+public partial interface IMovableList : IList
 {
     void Move(int sourceIndex, int destinationIndex);
 }

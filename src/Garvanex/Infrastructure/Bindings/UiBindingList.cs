@@ -5,9 +5,8 @@ using System.Windows.Forms;
 
 namespace Garvanex.Infrastructure.Bindings
 {
-    public interface IMovableList
+    public partial interface IMovableList
     {
-        void Move(int sourceIndex, int destinationIndex);
     }
 
     public class UiBindingList<T> : BindingList<T>, IMovableList

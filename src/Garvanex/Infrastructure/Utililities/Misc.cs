@@ -404,6 +404,11 @@ namespace Garvanex.Infrastructure.Utililities
 	      return @object;
       }
 
+      public static TResult Get<T, TResult>(this T @object, Func<T, TResult> func)
+      {
+	      return func(@object);
+      }
+
 		public static Version GetWindowsVersion()
 		{
 			if (WinApi.RtlGetVersion(out var osVersionInfo) != 0)

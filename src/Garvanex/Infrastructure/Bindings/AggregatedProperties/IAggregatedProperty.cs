@@ -6,7 +6,7 @@ namespace Garvanex.Infrastructure.Bindings.AggregatedProperties;
 using System.Collections.Generic;
 using System.ComponentModel;
 
-public interface IAggregatedProperty : IProperty, INotifyPropertyChanged
+public partial interface IAggregatedProperty : IProperty, INotifyPropertyChanged
 {
     void Read(IEnumerable<object> objects);
 }

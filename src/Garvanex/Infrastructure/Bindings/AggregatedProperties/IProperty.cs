@@ -6,7 +6,7 @@ namespace Garvanex.Infrastructure.Bindings.AggregatedProperties;
 
 using System.ComponentModel;
 
-public interface IProperty : INotifyPropertyChanged
+public partial interface IProperty : INotifyPropertyChanged
 {
     string DisplayName { get; }
 

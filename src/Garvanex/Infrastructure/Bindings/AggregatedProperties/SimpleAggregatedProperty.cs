@@ -11,9 +11,8 @@ using Garvanex.Infrastructure.Utililities;
 
 namespace Garvanex.Infrastructure.Bindings.AggregatedProperties
 {
-    public interface IAggregatedProperty : IProperty
+    public partial interface IAggregatedProperty : IProperty
     {
-        void Read(IEnumerable<object> objects);
     }
 
     public class SimpleAggregatedProperty<T> : SimpleProperty<T>, IAggregatedProperty

@@ -13,14 +13,10 @@ using Garvanex.Infrastructure.Utililities;
 
 namespace Garvanex.Infrastructure.Bindings.AggregatedProperties
 {
-    public interface IProperty : INotifyPropertyChanged
+    public partial interface IProperty : INotifyPropertyChanged
     {
-        string DisplayName { get; }
         IPropertyWrapper PropertyWrapper { get; }
-        bool IsChanged { get; }
-        bool IsValue { get; }
         void Read(object @object);
-        bool Save(object @object);
     }
 
     public class SimpleProperty<T> : PropertyChangedNotifier, IProperty
