@@ -16,6 +16,7 @@ using System.Net;
 using System.ServiceModel;
 using System.Threading;
 using Action = Microsoft.Win32.TaskScheduler.Action;
+using DownloadProgressChangedEventArgs = Garvanex.Infrastructure.Web.DownloadProgressChangedEventArgs;
 
 namespace Install.Updater
 {
@@ -165,7 +166,7 @@ namespace Install.Updater
         }
         void ProcessWithInteraction()
         {
-            if (_phase == 1)
+            if (_phase == 1 && _interaction is WebInteraction)
             {
                 DownloadTask downloadTask;
                 using (var response = SendMessage(MESSAGE_TYPE.MESSAGE_TYPE_GET_UPDATER_URL))
