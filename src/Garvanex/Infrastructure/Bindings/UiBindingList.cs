@@ -40,7 +40,7 @@ namespace Garvanex.Infrastructure.Bindings
                     Insert(destinationIndex, item);
                 }
 
-                OnListChanged(new ListChangedEventArgs(ListChangedType.ItemMoved, sourceIndex, destinationIndex));
+                OnListChanged(new ListChangedEventArgs(ListChangedType.ItemMoved, destinationIndex, sourceIndex));
             }
         }
 
