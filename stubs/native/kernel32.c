@@ -15,8 +15,6 @@
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
-#include <sys/stat.h>
-#include <sys/sysmacros.h>
 #include <unistd.h>
 
 #define STD_INPUT_HANDLE 0xFFFFFFF6u
@@ -48,32 +46,35 @@ static int take_console(int fd)
 	return 1;
 }
 
-int AttachConsole(uint32_t process_id)
+/* The controlling terminal of process pid (0: none), as tty_nr in /proc/PID/stat. */
+static unsigned terminal_of(int pid)
 {
 	char path[64], text[1024], *end;
 	unsigned tty_nr = 0;
-	struct stat st;
 	ssize_t len;
 	int fd;
 
-	if (console != -1)
-		return 0;
-	snprintf(path, sizeof path, "/proc/%d/stat", process_id == (uint32_t)-1 ? (int)getppid() : (int)process_id);
+	snprintf(path, sizeof path, "/proc/%d/stat", pid);
 	if ((fd = open(path, O_RDONLY)) < 0)
 		return 0;
 	len = read(fd, text, sizeof text - 1);
 	close(fd);
 	text[len > 0 ? len : 0] = 0;
 	/* after "pid (comm)": state, ppid, pgrp, session, tty_nr */
-	if (!(end = strrchr(text, ')')) || sscanf(end + 1, " %*c %*d %*d %*d %u", &tty_nr) != 1 || !tty_nr)
+	if (!(end = strrchr(text, ')')) || sscanf(end + 1, " %*c %*d %*d %*d %u", &tty_nr) != 1)
+		return 0;
+	return tty_nr;
+}
+
+int AttachConsole(uint32_t process_id)
+{
+	unsigned terminal = terminal_of(process_id == (uint32_t)-1 ? (int)getppid() : (int)process_id);
+	int fd;
+
+	if (console != -1 || !terminal || terminal != terminal_of(getpid()))
 		return 0;
 	if ((fd = open("/dev/tty", O_RDWR | O_NOCTTY)) < 0)
 		return 0;
-	if (fstat(fd, &st) != 0 || major(st.st_rdev) != ((tty_nr >> 8) & 0xfff)
-	    || minor(st.st_rdev) != ((tty_nr & 0xff) | ((tty_nr >> 12) & 0xfff00))) {
-		close(fd);
-		return 0;
-	}
 	return take_console(fd);
 }
 

@@ -48,20 +48,28 @@ public class NativeStandInTests
 	{
 		var fds = new int[2];
 		var bytes = Encoding.UTF8.GetBytes(text);
+		var saved = dup(0); // -1 when fd 0 is closed: the pipe then takes it
 		Assert.Equal(0, pipe(fds));
 		write(fds[1], bytes, (IntPtr)bytes.Length);
 		close(fds[1]);
-		var saved = dup(0);
-		dup2(fds[0], 0);
-		close(fds[0]);
+		if (fds[0] != 0)
+		{
+			dup2(fds[0], 0);
+			close(fds[0]);
+		}
 		try
 		{
 			return prompt();
 		}
 		finally
 		{
-			dup2(saved, 0);
-			close(saved);
+			if (saved < 0)
+				close(0);
+			else
+			{
+				dup2(saved, 0);
+				close(saved);
+			}
 		}
 	}
 
