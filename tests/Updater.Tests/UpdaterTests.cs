@@ -1,0 +1,177 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using Install.Updater;
+using Microsoft.Win32;
+using Xunit;
+
+namespace Updater.Tests
+{
+    [Collection("Updater")]
+    public class UpdaterTests
+    {
+        private static readonly string Md5Mismatch = unchecked((int)0x81360063).ToString();
+        private readonly StandIns _s;
+
+        public UpdaterTests(StandIns s)
+        {
+            _s = s;
+        }
+
+        [Fact]
+        public void Help_PrintsNameAndVersion_AndAnUnsignedBuildStopsAtTheTrustCheck()
+        {
+            using (var run = new Run(_s))
+            {
+                Assert.Equal((255, "Updater.exe v1.0.0.0"), Trim(run.Start(_s.Signed, "-help")));
+                Assert.Equal((9, "-2146233079"), Trim(run.Start(Path.Combine(StandIns.Bin, "Updater.exe"), "-help", "-cdir", run.Cdir)));
+                Assert.Contains("signature check failed: FileNotSigned (0x800B0100)", run.Log);
+            }
+        }
+
+        [Theory]
+        [InlineData("0", "5\t\t\t")]
+        [InlineData("7", "5\t7\t\t")]
+        public void Upgrade_UpdatesItself_ThenDownloadsAndRunsTheInstaller(string installerCode, string completion)
+        {
+            using (var run = new Run(_s))
+            {
+                run.Env["INSTALLER_EXIT_CODE"] = installerCode;
+                run.Upgrade(_s);
+                Assert.Equal(new[] { "7", "file", "8", "1", "file", "2", "3", "4", "5" }, run.Kinds());
+                Assert.Contains("2\t\t100\t", run.Record);
+                Assert.Equal(completion, run.Record.Last());
+                Assert.Equal("/quiet INSTALLMODE=1", run.Installed);
+                Assert.Contains($"Start process {run.Cdir}/Updater.exe ", run.Log);
+                Assert.True(File.Exists(Path.Combine(run.Cdir, "Updater.exe.config")));
+            }
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void Install_RunsTheGivenFile_WithOrWithoutServer(bool server)
+        {
+            using (var run = new Run(_s))
+            {
+                var setup = run.CopyInstaller();
+                run.Start(_s.Signed, "-install", setup, "-cdir", run.Cdir, server ? $"-host {run.Host} -url /update" : "");
+                Assert.Equal("/quiet INSTALLMODE=1", run.Installed);
+                Assert.Equal(server ? new[] { "7", "file", "8", "4", "5" } : new string[0], run.Kinds());
+                Assert.EndsWith("Exiting with 0", run.Log.Trim());
+            }
+        }
+
+        [Fact]
+        public void Resume_AfterReboot_DeletesTheBootTask_InstallsAndCleansTheRegistry()
+        {
+            using (var run = new Run(_s))
+            {
+                var session = Guid.NewGuid().ToString("B").ToUpper();
+                var task = Path.Combine(_s.Work, "tasks", "{77162173-8D8F-4575-879C-22F79E82F572}.task");
+                UpdateTask.ScheduleTask(_s.Signed, session);
+                Assert.Contains("Trigger: at system startup", File.ReadAllText(task));
+                Assert.Contains($"Action: run \"{_s.Signed}\" -session {session} -unschedule", File.ReadAllText(task));
+                using (var key = Registry.LocalMachine.CreateSubKey(UpdateTask.REGISTRY_UPDATER_ROOT + "\\" + session))
+                {
+                    foreach (var (name, value) in new[] { ("Host", run.Host), ("Service", "/update"), ("Directory", run.Cdir),
+                        ("Phase", "3"), ("Session", session), ("Install", run.CopyInstaller()) })
+                        key.SetValue(name, value);
+                    key.Flush();
+                }
+                run.Start(_s.Signed, "-session", session, "-unschedule");
+                Assert.False(File.Exists(task));
+                Assert.Equal("/quiet INSTALLMODE=1", run.Installed);
+                Assert.Equal(new[] { "4", "5" }, run.Kinds());
+                Assert.Null(Registry.LocalMachine.OpenSubKey(UpdateTask.REGISTRY_UPDATER_ROOT));
+            }
+        }
+
+        [Theory]
+        [InlineData("7", "7")]
+        [InlineData("2", "7 file 8 1 file 2")]
+        [InlineData("3", "7 file 8 1 file 2 3")]
+        public void ActionCancelFromTheServer_StopsBeforeInstalling(string kind, string kinds)
+        {
+            using (var run = new Run(_s, "--cancel", kind))
+            {
+                run.Upgrade(_s);
+                Assert.Equal(kinds, string.Join(" ", run.Kinds()));
+                Assert.Null(run.Installed);
+            }
+        }
+
+        [Fact]
+        public void Md5Mismatch_IsReported_AndTheUpdaterIsNotStarted()
+        {
+            using (var run = new Run(_s, "--md5", "0123456789abcdef0123456789abcdef"))
+            {
+                run.Upgrade(_s);
+                Assert.Equal(new[] { "7", "file", "8" }, run.Kinds());
+                Assert.Equal($"8\t{Md5Mismatch}\t\t", run.Record.Last());
+            }
+        }
+
+        [Fact]
+        public void BrokenTransfer_ResumesWhereItStopped()
+        {
+            using (var run = new Run(_s, "--break"))
+            {
+                run.Upgrade(_s);
+                Assert.Equal("/quiet INSTALLMODE=1", run.Installed);
+                Assert.Equal("5\t\t\t", run.Record.Last());
+                foreach (var file in new[] { _s.Signed, Path.Combine(StandIns.Bin, "Installer.exe") })
+                    Assert.Equal(new[] { "0", (new FileInfo(file).Length / 2).ToString() },
+                        run.Record.Where(x => x.StartsWith("file\t" + Path.GetFileName(file))).Select(x => x.Split('\t')[2]));
+            }
+        }
+
+        [Theory]
+        [InlineData("-url /update -cdir {cdir}", "-2147467261", "Parameter name: Host")]
+        [InlineData("-host http://127.0.0.1:9 -cdir {cdir}", "-2147467261", "Parameter name: Service")]
+        [InlineData("-host http://127.0.0.1:9 -url /update -bogus", "-2146233088", null)]
+        [InlineData("-host http://127.0.0.1:9 -url /update -cdir {dir}/file/x", "-2147024893", null)]
+        public void BadArguments_StopWithTheirError(string args, string hresult, string logged)
+        {
+            using (var run = new Run(_s))
+            {
+                File.WriteAllText(Path.Combine(run.Dir, "file"), "");
+                args = args.Replace("{cdir}", run.Cdir).Replace("{dir}", run.Dir);
+                Assert.Equal(hresult, run.Start(_s.Signed, args).Output.Trim());
+                if (logged != null)
+                    Assert.Contains(logged, run.Log);
+                Assert.Empty(run.Record);
+            }
+        }
+
+        [Fact]
+        public void InstallerProgress_IsRelayedOncePerValue_AndAFailedSendRaisesFailed()
+        {
+            using (var run = new Run(_s))
+            {
+                var interaction = new WebInteraction(new Uri(run.Host + "/update"));
+                interaction.Initialize();
+                var service = new ProgressNotificationService();
+                service.ProgressChanged += (o, e) => interaction.ReportProgress(new ProgressMessage
+                {
+                    MessageType = MESSAGE_TYPE.MESSAGE_TYPE_INSTALLING,
+                    ProgressPercentage = e.ProgressPercentage,
+                });
+                foreach (var progress in new[] { 40, 40, 60 })
+                    service.NotifyProgress(progress, "");
+                interaction.ReportProgress(null);
+                service.NotifyProgress(60, "");
+                Assert.Equal(new[] { "4\t\t40\t", "4\t\t60\t", "4\t\t60\t" }, run.Record);
+
+                Exception failed = null;
+                interaction.Failed += (o, e) => failed = e.Exception;
+                run.StopServer();
+                service.NotifyProgress(80, "");
+                Assert.IsType<WebException>(failed);
+            }
+        }
+
+        private static (int, string) Trim((int Code, string Output) result) => (result.Code, result.Output.Trim());
+    }
+}
