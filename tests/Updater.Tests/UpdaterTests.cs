@@ -59,6 +59,7 @@ namespace Updater.Tests
                 run.Start(_s.Signed, "-install", setup, "-cdir", run.Cdir, server ? $"-host {run.Host} -url /update" : "");
                 Assert.Equal("/quiet INSTALLMODE=1", run.Installed);
                 Assert.Equal(server ? new[] { "7", "file", "8", "4", "5" } : new string[0], run.Kinds());
+                Assert.Matches(@"(?m)^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d\.\d{3} \[\d+\] Program\.Main: Starting updater", run.Log);
                 Assert.EndsWith("Exiting with 0", run.Log.Trim());
             }
         }
