@@ -101,9 +101,10 @@ namespace Updater.Tests
         public (int Code, string Output) Start(string updater, params string[] args)
         {
             var process = StandIns.Exec("mono", updater + " " + string.Join(" ", args), Env, wait: false);
-            var output = process.StandardOutput.ReadToEnd();
+            var output = process.StandardOutput.ReadToEndAsync();
+            Assert.True(output.Wait(120000), "The updater's processes did not finish in two minutes.");
             process.WaitForExit();
-            return (process.ExitCode, output);
+            return (process.ExitCode, output.Result);
         }
 
         public void Upgrade(StandIns s) => Start(s.Signed, "-host", Host, "-url", "/update", "-cdir", Cdir);

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Text;
 using Install.Updater;
 using Microsoft.Win32;
 using Xunit;
@@ -20,13 +21,20 @@ namespace Updater.Tests
         }
 
         [Fact]
-        public void Help_PrintsNameAndVersion_AndAnUnsignedBuildStopsAtTheTrustCheck()
+        public void Help_PrintsNameAndVersion_AndAnUnsignedOrTamperedBuildStopsAtTheTrustCheck()
         {
             using (var run = new Run(_s))
             {
                 Assert.Equal((255, "Updater.exe v1.0.0.0"), Trim(run.Start(_s.Signed, "-help")));
-                Assert.Equal((9, "-2146233079"), Trim(run.Start(Path.Combine(StandIns.Bin, "Updater.exe"), "-help", "-cdir", run.Cdir)));
-                Assert.Contains("signature check failed: FileNotSigned (0x800B0100)", run.Log);
+                var tampered = File.ReadAllBytes(_s.Signed);
+                tampered[Encoding.ASCII.GetString(tampered).IndexOf("supportedRuntime")] = (byte)'S';
+                File.WriteAllBytes(Path.Combine(run.Dir, "Updater.exe"), tampered);
+                foreach (var (updater, error) in new[] { (Path.Combine(StandIns.Bin, "Updater.exe"), "FileNotSigned (0x800B0100)"),
+                    (Path.Combine(run.Dir, "Updater.exe"), "SignatureOrFileCorrupt (0x80096010)") })
+                {
+                    Assert.Equal((9, "-2146233079"), Trim(run.Start(updater, "-help", "-cdir", run.Cdir)));
+                    Assert.Contains("signature check failed: " + error, run.Log);
+                }
             }
         }
 
