@@ -14,8 +14,7 @@ public class CollectionTests
 		public Item(string data, bool changed = false) { Data = data; IsChanged = changed; }
 		public string Data { get; }
 		public bool IsChanged { get; }
-		public void ResetChanges() { }
-		public void RevertChanges() { }
+		public void ResetChanges() { } public void RevertChanges() { }
 		public event EventHandler DetectingChanges { add { } remove { } }
 		public bool Equals(Item other) => other?.Data[0] == Data[0];
 		public override bool Equals(object obj) => Equals(obj as Item);

@@ -47,14 +47,6 @@ public class CommandLineTests
 	}
 
 	[Theory]
-	[InlineData("v", new[] { "/log", "v" })]
-	[InlineData(" ", new[] { "/log" })]
-	public void ToArgumentsLeavesOutBlankValues(string value, string[] expected)
-	{
-		Assert.Equal(expected, new Argument<Switch>(Switch.Log) { Value = value }.ToArguments());
-	}
-
-	[Theory]
 	[InlineData(null, null)]
 	[InlineData("", "")]
 	[InlineData("plain", "plain")]

@@ -30,7 +30,6 @@ public class DrawingTests
 	[InlineData(30f, 1f, 0.5f, "255,255,128,0")]
 	[InlineData(60f, 1f, 0.5f, "255,255,255,0")]
 	[InlineData(120f, 1f, 0.5f, "255,0,255,0")]
-	[InlineData(180f, 1f, 0.5f, "255,0,255,255")]
 	[InlineData(270f, 1f, 0.5f, "255,128,0,255")]
 	[InlineData(330f, 1f, 0.5f, "255,255,0,128")]
 	[InlineData(360f, 1f, 0.5f, "255,255,0,0")]

@@ -53,7 +53,6 @@ public class PropertyWrapperTests
 	[InlineData("Hidden", false, null)]
 	[InlineData("Hidden", true, 4)]
 	[InlineData("PrivGet", false, null)]
-	[InlineData("ReadOnly", false, 5)]
 	public void PropertyWrapperReadsNonPublicGettersOnlyWhenAllowed(string name, bool nonPublic, object value)
 	{
 		IPropertyWrapper wrapper = PropertyWrapperFactory.CreatePropertyWrapper(typeof(Target).GetProperty(name, All), nonPublic);

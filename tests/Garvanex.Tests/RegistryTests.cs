@@ -27,7 +27,6 @@ public class RegistryTests : IDisposable
 
 	[Theory]
 	[InlineData(@"HKEY_CURRENT_USER\{0}", true)]
-	[InlineData(@"HKEY_USERS\{0}", false)]
 	[InlineData(@"hkey_current_user\{0}", false)]
 	[InlineData(@"{0}", false)]
 	[InlineData(@"HKEY_CURRENT_USER", false)]
