@@ -8,6 +8,10 @@ using Garvanex.Infrastructure.Security;
 using Garvanex.Infrastructure.Utililities;
 using Xunit;
 
+// The credential test puts a pipe on the process's standard input for a moment, which a test
+// running beside it (or a process it starts) could read: the tests of this assembly run one by one.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 // The library's calls into Windows system DLLs, answered here by the stand-ins in stubs/native.
 public class NativeStandInTests
 {
