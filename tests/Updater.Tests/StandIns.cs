@@ -19,7 +19,7 @@ namespace Updater.Tests
 
     public sealed class StandIns : IDisposable
     {
-        public static readonly string Bin = AppContext.BaseDirectory;
+        public static readonly string Bin = Path.GetDirectoryName(typeof(StandIns).Assembly.Location);
         public readonly string Root = Bin, Work = Path.Combine(Path.GetTempPath(), "updater-" + Guid.NewGuid().ToString("N"));
         public string Signed => Path.Combine(Work, "signed", "Updater.exe");
 

@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Text;
+using System.Threading;
 using Install.Updater;
 using Microsoft.Win32;
 using Xunit;
@@ -73,27 +76,59 @@ namespace Updater.Tests
         }
 
         [Fact]
-        public void Resume_AfterReboot_DeletesTheBootTask_InstallsAndCleansTheRegistry()
+        public void RebootBranch_SavesTheSession_SchedulesTheBootTaskAndReboots_ThenResumes()
         {
             using (var run = new Run(_s))
             {
-                var session = Guid.NewGuid().ToString("B").ToUpper();
+                var setup = run.CopyInstaller();
+                var shutdown = Path.Combine(run.Dir, "shutdown.txt");
                 var task = Path.Combine(_s.Work, "tasks", "{77162173-8D8F-4575-879C-22F79E82F572}.task");
-                UpdateTask.ScheduleTask(_s.Signed, session);
-                Assert.Contains("Trigger: at system startup", File.ReadAllText(task));
-                Assert.Contains($"Action: run \"{_s.Signed}\" -session {session} -unschedule", File.ReadAllText(task));
-                using (var key = Registry.LocalMachine.CreateSubKey(UpdateTask.REGISTRY_UPDATER_ROOT + "\\" + session))
+                var env = new[] { ("INSTALLER_RECORD", run.Env["INSTALLER_RECORD"]), ("INSTALLER_EXIT_CODE", "7"), ("SHUTDOWN_RECORD", shutdown) };
+                try
                 {
-                    foreach (var (name, value) in new[] { ("Host", run.Host), ("Service", "/update"), ("Directory", run.Cdir),
-                        ("Phase", "3"), ("Session", session), ("Install", run.CopyInstaller()) })
-                        key.SetValue(name, value);
-                    key.Flush();
+                    foreach (var (name, value) in env)
+                        Environment.SetEnvironmentVariable(name, value);
+                    var update = new UpdateTask(new Dictionary<ArgumentType, string> { { ArgumentType.Phase, "2" },
+                        { ArgumentType.Install, setup }, { ArgumentType.Host, run.Host }, { ArgumentType.Service, "/update" },
+                        { ArgumentType.Directory, run.Cdir } });
+                    var fields = typeof(UpdateTask).GetFields(BindingFlags.Instance | BindingFlags.NonPublic).ToDictionary(x => x.Name);
+                    fields["_action"].SetValue(update, Enum.Parse(fields["_action"].FieldType, "ScheduleTask, RebootServer, WriteRegistry"));
+                    fields["_path"].SetValue(update, _s.Signed);
+                    update.Process();
                 }
+                finally
+                {
+                    foreach (var (name, _) in env)
+                        Environment.SetEnvironmentVariable(name, null);
+                }
+                string session;
+                // Mono saves a changed key three seconds later or at exit: save it now for the next run.
+                using (var key = Registry.LocalMachine.OpenSubKey(UpdateTask.REGISTRY_UPDATER_ROOT))
+                {
+                    key.Flush();
+                    session = (string)key.GetValue("SessionId");
+                    Assert.InRange(DateTime.Parse((string)key.GetValue("TimeStamp")), DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow);
+                }
+                using (var key = Registry.LocalMachine.OpenSubKey(UpdateTask.REGISTRY_UPDATER_ROOT + "\\" + session))
+                {
+                    key.Flush();
+                    foreach (var (name, value) in new[] { ("Phase", "3"), ("Install", setup), ("Session", session), ("Host", run.Host) })
+                        Assert.Equal(value, key.GetValue(name));
+                }
+                Assert.Contains($"Action: run \"{_s.Signed}\" -session {session} -unschedule", File.ReadAllText(task));
+                for (var i = 0; i < 100 && !File.Exists(shutdown); i++)
+                    Thread.Sleep(100);
+                Assert.Equal("-r -t 0", File.ReadAllText(shutdown).Trim());
+
+                // This process keeps the keys it opened; the registry stand-in's folder shows what the next run left.
+                var saved = Path.Combine(_s.Work, "registry", "LocalMachine", UpdateTask.REGISTRY_UPDATER_ROOT.ToLower().Replace('\\', '/'));
+                Assert.True(Directory.Exists(saved));
                 run.Start(_s.Signed, "-session", session, "-unschedule");
                 Assert.False(File.Exists(task));
-                Assert.Equal("/quiet INSTALLMODE=1", run.Installed);
-                Assert.Equal(new[] { "4", "5" }, run.Kinds());
-                Assert.Null(Registry.LocalMachine.OpenSubKey(UpdateTask.REGISTRY_UPDATER_ROOT));
+                Assert.Equal(new[] { "/quiet INSTALLMODE=1", "/quiet INSTALLMODE=1" }, run.Installed.Split('\n').Select(x => x.Trim()));
+                Assert.Equal(new[] { "4", "5", "4", "5" }, run.Kinds());
+                Assert.Equal("5\t\t\t", run.Record.Last());
+                Assert.False(Directory.Exists(saved));
             }
         }
 

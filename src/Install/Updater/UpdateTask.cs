@@ -295,7 +295,7 @@ namespace Install.Updater
             Misc.SetRegistryValue(RegistryHive.LocalMachine, REGISTRY_UPDATER_ROOT, "SessionId",
                 RegistryView.Default, sessionId, RegistryValueKind.String);
             Misc.SetRegistryValue(RegistryHive.LocalMachine, REGISTRY_UPDATER_ROOT, "TimeStamp",
-                RegistryView.Default, DateTime.UtcNow, RegistryValueKind.String);
+                RegistryView.Default, DateTime.UtcNow.ToString(), RegistryValueKind.String);
             Misc.DeleteRegistryKey(RegistryHive.LocalMachine, REGISTRY_UPDATER_ROOT + @"\" + sessionId,
                 RegistryView.Default);
             foreach (var argument in arguments)
