@@ -29,6 +29,15 @@ public class CommandLineTests
 	}
 
 	[Fact]
+	public void NullValueWritesTheBareSwitch()
+	{
+		var text = _parser.CreateParamsString(new Dictionary<Switch, object> { { Switch.Install, null }, { Switch.Log, "x" } });
+
+		Assert.Equal("/install /log x", text);
+		Assert.Equal(new[] { Switch.Install, Switch.Log }, _parser.ParseArguments(text.Split(' ')).Select(a => a.Type).ToArray());
+	}
+
+	[Fact]
 	public void LooksUpSwitchesIgnoringCaseAndRefusesUnknownOnes()
 	{
 		Assert.Equal(Switch.Log, _parser.GetArgument("/LOG"));

@@ -68,6 +68,7 @@ public class ControlHelperTests
     public void CancelButtonFocusedOnFormOrDialogView()
     {
         using var dialog = new Dialog();
+        Assert.False(dialog.Other.IsFormCancelButtonFocused());
         dialog.Show();
         dialog.CancelButton = dialog.Cancel;
         dialog.Cancel.Focus();

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.Linq;
 using Garvanex.Infrastructure.Utililities;
 using Xunit;
@@ -74,6 +76,29 @@ public class DrawingTests
 			Assert.Equal("200,30,20,10", Argb(bitmap.GetPixel(2, 1)));
 			Assert.Equal("7,0,0,0", Argb(bitmap.GetPixel(0, 0)));
 		}
+	}
+
+	[Fact]
+	public void ProcessPixelsGivesPixelsWithoutAlphaAsOpaque()
+	{
+		using (var bitmap = new Bitmap(2, 1, PixelFormat.Format24bppRgb))
+		{
+			bitmap.SetPixel(0, 0, Color.FromArgb(10, 20, 30));
+			bitmap.SetPixel(1, 0, Color.FromArgb(40, 50, 60));
+			var seen = new List<string>();
+			BitmapTools.ProcessPixels(bitmap, c => { seen.Add(Argb(c)); return Color.FromArgb(255, c); });
+
+			Assert.Equal(new[] { "255,10,20,30", "255,40,50,60" }, seen);
+			Assert.Equal("255,40,50,60", Argb(bitmap.GetPixel(1, 0)));
+		}
+	}
+
+	[Fact]
+	public void ResizeImageTakesAnImageWithoutResolution()
+	{
+		using (var bitmap = new Bitmap(8, 4))
+		using (var resized = bitmap.ResizeImage(4, 2))
+			Assert.Equal(new Size(4, 2), resized.Size);
 	}
 
 	[Fact]

@@ -12,7 +12,6 @@ public class RegistryTests : IDisposable
 	public void Dispose() => Misc.DeleteRegistryKey(User, @"Software\GarvanexTests", View);
 
 	[Fact]
-	// Mono refuses RegistryValueKind.Unknown (the default kind), so the tests name the kind.
 	public void SetsReadsAndDeletesAValue()
 	{
 		Misc.SetRegistryValue(User, _key, "Name", View, "v", RegistryValueKind.String);
@@ -60,6 +59,16 @@ public class RegistryTests : IDisposable
 		Assert.Null(sub);
 		Assert.True(Misc.TryDeleteRegistryKey(User, _key, View));
 		Assert.True(Misc.TryDeleteRegistryValue(User, _key, "Name", View));
+	}
+
+	[Fact]
+	public void DefaultKindIsInferredFromTheValue()
+	{
+		Misc.SetRegistryValue(User, _key, "S", View, "text");
+		Assert.True(Misc.TrySetRegistryValue(User, _key, "N", View, 42));
+
+		Assert.Equal("text", Misc.GetRegistryValue<string>(User, _key, "S"));
+		Assert.Equal(42, Misc.GetRegistryValue<int>(User, _key, "N"));
 	}
 
 	[Fact]

@@ -134,6 +134,7 @@ namespace Garvanex.Infrastructure.Bindings
         public static bool IsCancelButtonFocused([NotNull] this Form form)
         {
             var focusedControl = FindFocusedControl(form);
+            if (focusedControl == null) { return false; }
             if (form.CancelButton == focusedControl) { return true; }
             return form as IDialogView is IDialogView dialog && focusedControl == dialog.CancelButton;
         }

@@ -90,7 +90,7 @@ namespace Garvanex.Infrastructure.CommandLine
 		public string CreateParamsString(Dictionary<T, object> arguments)
 		{
 			return string.Join(" ", arguments
-				.Select(x => new Argument<T>(x.Key) { Value = x.Value?.ToString() ?? "\""})
+				.Select(x => new Argument<T>(x.Key) { Value = x.Value?.ToString() })
 				.SelectMany(x => x.ToArguments())
 				.Select(CommandLineHelpers.EncodeParameterArgument));
 		}

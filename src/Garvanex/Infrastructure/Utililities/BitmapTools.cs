@@ -28,14 +28,15 @@ namespace Garvanex.Infrastructure.Utililities
 					var oldBlue = Marshal.ReadByte(bitmapData.Scan0, currentLine + x);
 					var oldGreen = Marshal.ReadByte(bitmapData.Scan0, currentLine + x + 1);
 					var oldRed = Marshal.ReadByte(bitmapData.Scan0, currentLine + x + 2);
-					var oldAlpha = Marshal.ReadByte(bitmapData.Scan0, currentLine + x + 3);
+					var oldAlpha = bytesPerPixel == 4 ? Marshal.ReadByte(bitmapData.Scan0, currentLine + x + 3) : (byte)255;
 
 					var newColor = updateDelegate.Invoke(Color.FromArgb(oldAlpha, oldRed, oldGreen, oldBlue));
 
 					Marshal.WriteByte(bitmapData.Scan0, currentLine + x, newColor.B);
 					Marshal.WriteByte(bitmapData.Scan0, currentLine + x + 1, newColor.G);
 					Marshal.WriteByte(bitmapData.Scan0, currentLine + x + 2, newColor.R);
-					Marshal.WriteByte(bitmapData.Scan0, currentLine + x + 3, newColor.A);
+					if (bytesPerPixel == 4)
+						Marshal.WriteByte(bitmapData.Scan0, currentLine + x + 3, newColor.A);
 				}
 			}
 			image.UnlockBits(bitmapData);
@@ -53,7 +54,8 @@ namespace Garvanex.Infrastructure.Utililities
 			Rectangle destRect = new Rectangle(0, 0, width, height);
 			Bitmap destImage = new Bitmap(width, height);
 
-			destImage.SetResolution(image.HorizontalResolution, image.VerticalResolution);
+			if (image.HorizontalResolution > 0 && image.VerticalResolution > 0)
+				destImage.SetResolution(image.HorizontalResolution, image.VerticalResolution);
 
 			using (var graphics = Graphics.FromImage(destImage))
 			{

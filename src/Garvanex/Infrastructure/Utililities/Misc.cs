@@ -144,7 +144,10 @@ namespace Garvanex.Infrastructure.Utililities
 				throw new Exception("Unable to create registry key");
 			}
 
-			regKey.SetValue(valueName, value, registryValueKind);
+			if (registryValueKind == RegistryValueKind.Unknown)
+				regKey.SetValue(valueName, value);
+			else
+				regKey.SetValue(valueName, value, registryValueKind);
 		}
 
 		[Localizable(false)]
