@@ -40,14 +40,14 @@ public class FileTests : IDisposable
 	}
 
 	[Fact]
-	public void CopyFileCreatesTheFolderOverwritesAndSwallowsFailures()
+	public void CopyFileCreatesTheFolderOverwritesAndReportsFailures()
 	{
 		Misc.CopyFile(P("src", "one"), P("new", "deep", "one"));
 		File.WriteAllText(P("new", "deep", "one"), "old");
 		Misc.CopyFile(P("src", "a", "b", "two"), P("new", "deep", "one"));
 		Assert.Equal(5, new FileInfo(P("new", "deep", "one")).Length);
 
-		Misc.CopyFile(P("src", "missing"), P("new", "x"));
+		Assert.Throws<FileNotFoundException>(() => Misc.CopyFile(P("src", "missing"), P("new", "x")));
 		Assert.False(File.Exists(P("new", "x")));
 	}
 

@@ -78,6 +78,26 @@ public class ListSynchronizationTests
     }
 
     [Fact]
+    public void ManagersWithoutAnUpdaterMoveTheMovedItem()
+    {
+        var src = new UiBindingList<int> { 1, 2, 3 };
+        var generic = new List<string>();
+        var untyped = new ArrayList();
+        var twoWay = new UiBindingList<string>();
+        src.CreateSynchronizationManager(generic, x => "#" + x).Start();
+        new BindingListSynchronizationManager(src, untyped, x => "#" + x).Start();
+        new TwoWayBindingListSynchronizationManager<int, string>(src, twoWay, x => "#" + x, s => int.Parse(s.Substring(1))).Start();
+        var atMove = new List<string>();
+        src.ListChanged += (o, e) =>
+        {
+            if (e.ListChangedType == ListChangedType.ItemMoved)
+                atMove.AddRange(new IEnumerable[] { generic, untyped, twoWay }.Select(Join));
+        };
+        src.Move(0, 2);
+        Assert.Equal(new[] { "#2,#3,#1", "#2,#3,#1", "#2,#3,#1" }, atMove);
+    }
+
+    [Fact]
     public void UiBindingListMovesAndBatchesEvents()
     {
         var list = new UiBindingList<int> { 1, 2, 3 };
@@ -154,9 +174,14 @@ public class ListSynchronizationTests
         col.Add("c");
         col.RemoveAt(0);
         Assert.Equal("b,c", Join(list));
+        col.Move(0, 1);
+        col[1] = "d";
+        Assert.Equal("c,d", Join(list));
         list.Insert(0, "x");
-        list.RemoveAt(1);
+        list.RemoveAt(2);
         Assert.Equal("x,c", Join(col));
+        list[1] = "e";
+        Assert.Equal("x,e", Join(col));
         list.Reset(new[] { "c", "y" });
         Assert.Equal("c,y", Join(col));
         col.Reset(new[] { "y", "z", "c" });

@@ -15,6 +15,6 @@ public static class ErrorCodes
     public const int DVRSC_E_DB_TOO_OLD_DATABASE_VERSION = unchecked((int) 0x8136001B);
     public const int DVRSC_E_FILE_VALIDATION_FAILED = unchecked((int) 0x81360063);
     public const int E_ABORT = unchecked((int) 0x80004004);
-    public const int ACCESS_DENIED = unchecked((int) 0x80131500);
+    public const int ACCESS_DENIED = unchecked((int) 0x80070005);
     public const int DVRSC_E_INCORRECT_SERVER = unchecked((int) 0x81360057);
 }

@@ -65,6 +65,10 @@ namespace Garvanex.Infrastructure.Bindings
                     case ListChangedType.ItemDeleted:
                         _collection.RemoveAt(e.NewIndex);
                         break;
+
+                    case ListChangedType.ItemChanged:
+                        _collection[e.NewIndex] = (T1)(object)_list[e.NewIndex];
+                        break;
                 }
             }
         }
@@ -90,6 +94,15 @@ namespace Garvanex.Infrastructure.Bindings
                             var item_ = (T1)item;
                             _list.RemoveAt(oldIndex);
                         }
+                        break;
+
+                    case NotifyCollectionChangedAction.Move:
+                        _list.RemoveAt(e.OldStartingIndex);
+                        _list.Insert(e.NewStartingIndex, (T2)(object)e.NewItems[0]);
+                        break;
+
+                    case NotifyCollectionChangedAction.Replace:
+                        _list[e.NewStartingIndex] = (T2)(object)e.NewItems[0];
                         break;
 
                     case NotifyCollectionChangedAction.Reset:

@@ -21,9 +21,10 @@ namespace Garvanex.Infrastructure.Bindings
 
         public bool Scheduled { get; private set; }
 
-        public void Schedule()
+        public async void Schedule()
         {
-            ScheduleAsync();
+            // Awaited so that a failure is raised on the caller's context instead of being lost.
+            await ScheduleAsync();
         }
 
         public async Task ScheduleAsync()

@@ -110,10 +110,12 @@ namespace Garvanex.Infrastructure.Extensions
 			var tcs = new TaskCompletionSource<object>();
 
 			EventHandler handler = null;
+			var registration = default(CancellationTokenRegistration);
 
 			handler = (s, e) =>
 			{
 				Application.Idle -= handler;
+				registration.Dispose();
 
 				if (cancellationToken.IsCancellationRequested)
 				{
@@ -129,7 +131,7 @@ namespace Garvanex.Infrastructure.Extensions
 
 			if (cancellationToken.CanBeCanceled)
 			{
-				cancellationToken.Register(() =>
+				registration = cancellationToken.Register(() =>
 				{
 					Application.Idle -= handler;
 

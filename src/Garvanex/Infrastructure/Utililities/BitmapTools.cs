@@ -67,6 +67,7 @@ namespace Garvanex.Infrastructure.Utililities
 
 				using (var wrapMode = new ImageAttributes())
 				{
+					wrapMode.SetWrapMode(System.Drawing.Drawing2D.WrapMode.TileFlipXY);
 					graphics.DrawImage(image, destRect, 0, 0, image.Width, image.Height, GraphicsUnit.Pixel, wrapMode);
 				}
 			}

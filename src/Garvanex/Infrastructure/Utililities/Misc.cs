@@ -138,7 +138,7 @@ namespace Garvanex.Infrastructure.Utililities
 		public static void SetRegistryValue(RegistryHive registryHive, string keyName, string valueName, RegistryView registryView, object value, RegistryValueKind registryValueKind = RegistryValueKind.Unknown)
 		{
 			var hklm 	= RegistryKey.OpenBaseKey(registryHive, registryView);
-			var regKey 	= hklm.OpenSubKey(keyName, RegistryKeyPermissionCheck.ReadWriteSubTree) ?? hklm.CreateSubKey(keyName, RegistryKeyPermissionCheck.ReadWriteSubTree);
+			using var regKey 	= hklm.OpenSubKey(keyName, RegistryKeyPermissionCheck.ReadWriteSubTree) ?? hklm.CreateSubKey(keyName, RegistryKeyPermissionCheck.ReadWriteSubTree);
 			if (regKey == null)
 			{
 				throw new Exception("Unable to create registry key");
@@ -168,7 +168,7 @@ namespace Garvanex.Infrastructure.Utililities
 		public static void CreateRegistryKey(RegistryHive registryHive, string keyName, RegistryView registryView)
 		{
 			var hklm = RegistryKey.OpenBaseKey(registryHive, registryView);            
-			var regKey = hklm.OpenSubKey(keyName, RegistryKeyPermissionCheck.ReadSubTree) ?? hklm.CreateSubKey(keyName);
+			using var regKey = hklm.OpenSubKey(keyName, RegistryKeyPermissionCheck.ReadSubTree) ?? hklm.CreateSubKey(keyName);
 			if (regKey == null)
 			{
 				throw new Exception("Unable to create registry key");
@@ -193,7 +193,7 @@ namespace Garvanex.Infrastructure.Utililities
 		public static void DeleteRegistryValue(RegistryHive registryHive, string keyName, string valueName, RegistryView registryView)
 		{
 			var hklm 	= RegistryKey.OpenBaseKey(registryHive, registryView);
-			var regKey 	= hklm.OpenSubKey(keyName, RegistryKeyPermissionCheck.ReadWriteSubTree);
+			using var regKey 	= hklm.OpenSubKey(keyName, RegistryKeyPermissionCheck.ReadWriteSubTree);
 			if(regKey == null)
 			{
 				return;
@@ -397,6 +397,7 @@ namespace Garvanex.Infrastructure.Utililities
 	      catch(Exception ex)
 	      {
 		      Console.WriteLine($"Error copying {source} to {target}: {ex.Message}");
+		      throw;
 	      }
       }
 
@@ -414,10 +415,11 @@ namespace Garvanex.Infrastructure.Utililities
 
 		public static Version GetWindowsVersion()
 		{
-			if (WinApi.RtlGetVersion(out var osVersionInfo) != 0)
+			var status = WinApi.RtlGetVersion(out var osVersionInfo);
+			if (status != 0)
 			{
-				// RtlGetVersion failed
-				throw new Win32Exception(Marshal.GetLastWin32Error());
+				// RtlGetVersion failed; it returns an NTSTATUS and sets no last error
+				throw new Win32Exception(status);
 			}
 
 			return new Version((int)osVersionInfo.MajorVersion, (int)osVersionInfo.MinorVersion, (int)osVersionInfo.BuildNumber);

@@ -11,6 +11,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 
 namespace Garvanex.Infrastructure.Bindings.Commands
@@ -32,6 +33,8 @@ namespace Garvanex.Infrastructure.Bindings.Commands
         /// </summary>
         [ThreadStatic]
         private static CommandManager _instance;
+
+        private readonly Thread _thread = Thread.CurrentThread;
 
         private CommandManager()
         {
@@ -87,7 +90,8 @@ namespace Garvanex.Infrastructure.Bindings.Commands
 
         private void OnThreadExit(object sender, EventArgs e)
         {
-            CleanupInstance();
+            // ThreadExit is raised to every thread's manager; only this thread's own exit ends it.
+            if (Thread.CurrentThread == _thread) CleanupInstance();
         }
 
         /// <summary>
@@ -272,7 +276,14 @@ namespace Garvanex.Infrastructure.Bindings.Commands
         {
             // A registration goes when its owner was collected. Otherwise CleanupCommands prunes
             // its dead or zero-count entries and it goes if that left it empty.
-            _ownerRegistrations.RemoveAll(r => !r.TryGetOwner(out _) || r.CleanupCommands());
+            // A live owner's VisibleChanged handler goes with its registration, so registering it
+            // again subscribes once.
+            _ownerRegistrations.RemoveAll(r =>
+            {
+                if (r.TryGetOwner(out var owner) && !r.CleanupCommands()) return false;
+                if (owner != null) owner.VisibleChanged -= OnOwnerVisibleChanged;
+                return true;
+            });
             UpdateHookOnIdle();
         }
 
