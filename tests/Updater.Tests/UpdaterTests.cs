@@ -132,6 +132,37 @@ namespace Updater.Tests
             }
         }
 
+        [Fact]
+        public void AResumeBeyondTheLastPhase_FailsAndCleansTheSession()
+        {
+            using (var run = new Run(_s))
+            {
+                var session = "{0D2F7F4E-6C1B-4E55-9A3E-1F0B7C1D2A44}";
+                using (var key = Registry.LocalMachine.CreateSubKey(UpdateTask.REGISTRY_UPDATER_ROOT + "\\" + session))
+                    foreach (var (name, value) in new[] { ("Phase", "4"), ("Install", run.CopyInstaller()) })
+                        key.SetValue(name, value);
+                var saved = Path.Combine(_s.Work, "registry", "LocalMachine", UpdateTask.REGISTRY_UPDATER_ROOT.ToLower().Replace('\\', '/'));
+                Assert.True(Directory.Exists(saved));
+                run.Start(_s.Signed, "-session", session, "-cdir", run.Cdir);
+                Assert.EndsWith("Exiting with -2146233088", run.Log.Trim());
+                Assert.False(Directory.Exists(saved));
+                Assert.Null(run.Installed);
+            }
+        }
+
+        [Fact]
+        public void ConsoleInteraction_QCancelsTheRun()
+        {
+            using (var interaction = new ConsoleInteraction())
+            {
+                interaction.Initialize();
+                var progress = typeof(ConsoleInteraction).GetField("_consoleProgress", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(interaction);
+                // What the console's worker does when Q is pressed.
+                progress.GetType().GetMethod("OnCancelled", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(progress, null);
+                Assert.True(interaction.CancellationToken.IsCancellationRequested);
+            }
+        }
+
         [Theory]
         [InlineData("7", "7")]
         [InlineData("2", "7 file 8 1 file 2")]

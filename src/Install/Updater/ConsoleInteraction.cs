@@ -13,6 +13,7 @@ namespace Install.Updater
         {
             ConsoleHelper.InitializeConsole();
             _consoleProgress = new ConsoleProgress();
+            _consoleProgress.Cancelled += (sender, e) => CancellationTokenSource.Cancel();
         }
 
         public override void Dispose()

@@ -129,7 +129,7 @@ namespace Install.Updater
             try
             {
                 var assembly = Assembly.LoadFrom(path);
-                var s = assembly.GetManifestResourceStream("Install.Updater.default.config");
+                using var s = assembly.GetManifestResourceStream("Install.Updater.default.config");
                 var configData = s.CopyToArray();
                 File.WriteAllBytes(path + ".config", configData);
             }

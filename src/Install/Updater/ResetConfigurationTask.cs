@@ -53,7 +53,7 @@ namespace Install.Updater
         {
             var startInfo = new ProcessStartInfo(path, $"/configureserver /quiet /port {port} /reset");
             Helpers.Log($"Start process {startInfo.FileName} {startInfo.Arguments}");
-            var process = System.Diagnostics.Process.Start(startInfo);
+            using var process = System.Diagnostics.Process.Start(startInfo);
             if (process == null)
             {
                 throw new InvalidOperationException();
@@ -62,6 +62,7 @@ namespace Install.Updater
             process.WaitForExit(10 * 60 * 1000);
             if (!process.HasExited)
             {
+                process.Kill();
                 throw new TimeoutException();
             }
             Helpers.Log($"Process exited with {process.ExitCode}");

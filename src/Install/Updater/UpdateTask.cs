@@ -91,7 +91,7 @@ namespace Install.Updater
         }
         internal int Process()
         {
-            try { ProcessInternally(); } catch { }
+            try { ProcessInternally(); } catch (Exception e) { _result = e.HResult; _action |= ActionKind.CleanRegistry; }
             Helpers.Log($"Processed. Action = {_action}");
             if (_action.HasFlag(ActionKind.CleanRegistry))
                 CleanupRegistry();
@@ -536,7 +536,7 @@ namespace Install.Updater
                             Helpers.Log($"Service host state = {serviceHost.State}");
                             var processStartInfo = new ProcessStartInfo(path, "/quiet INSTALLMODE=1");
                             Helpers.Log($"Start process {processStartInfo.FileName} {processStartInfo.Arguments}");
-                            var process = System.Diagnostics.Process.Start(processStartInfo);
+                            using var process = System.Diagnostics.Process.Start(processStartInfo);
                             if (process == null)
                                 throw new InvalidOperationException();
                             Helpers.Log($"process started {process.Id}");
