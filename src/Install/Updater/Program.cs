@@ -117,7 +117,7 @@ namespace Install.Updater
 
         private static void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
-            Helpers.Log($"UnhandledException {(Exception)e.ExceptionObject}");
+            Helpers.Log($"UnhandledException {e.ExceptionObject}");
         }
 
         private static void CurrentDomain_FirstChanceException(object sender, FirstChanceExceptionEventArgs e)

@@ -19,9 +19,7 @@ namespace Install.Updater
 
         public void NotifyProgress(int progressPercentage, string progressMessage)
         {
-            ProgressChangedEventArgs eventArgs = new ProgressChangedEventArgs(progressPercentage, progressMessage);
-
-            OnProgressChanged(eventArgs);
+            OnProgressChanged(new ProgressChangedEventArgs(progressPercentage, progressMessage));
         }
 
         #endregion

@@ -1,3 +1,4 @@
+using Garvanex.Data;
 using Garvanex.Infrastructure;
 using Garvanex.Infrastructure.CommandLine;
 using Garvanex.Infrastructure.Extensions;
@@ -188,7 +189,7 @@ namespace Install.Updater
                 }
                 if (!downloadTask.Validated)
                 {
-                    using (SendMessage(MESSAGE_TYPE.MESSAGE_TYPE_CHECKING, unchecked((int)0x81360063)))
+                    using (SendMessage(MESSAGE_TYPE.MESSAGE_TYPE_CHECKING, ErrorCodes.DVRSC_E_FILE_VALIDATION_FAILED))
                     {
                     }
                     return;
@@ -226,7 +227,7 @@ namespace Install.Updater
                 }
                 if (!downloadTask.Validated)
                 {
-                    using (SendMessage(MESSAGE_TYPE.MESSAGE_TYPE_DOWNLOADING, unchecked((int)0x81360063)))
+                    using (SendMessage(MESSAGE_TYPE.MESSAGE_TYPE_DOWNLOADING, ErrorCodes.DVRSC_E_FILE_VALIDATION_FAILED))
                     {
                     }
                     return;
@@ -309,7 +310,7 @@ namespace Install.Updater
         {
             Helpers.Log($"LoadFromRegistry sessionId={sessionId}");
             var arguments = new Dictionary<ArgumentType, string>();
-            foreach (ArgumentType argument in Enum.GetValues(typeof(ArgumentType)).Cast<ArgumentType>())
+            foreach (ArgumentType argument in Enum.GetValues(typeof(ArgumentType)))
             {
                 if (Misc.TryGetRegistryValue<string>(RegistryHive.LocalMachine,
                     REGISTRY_UPDATER_ROOT + @"\" + sessionId,
@@ -394,7 +395,7 @@ namespace Install.Updater
                     Helpers.Log($"Filename={downloadTask.Filename} OriginalFilename={downloadTask.OriginalFilename} Md5={downloadTask.Md5} FileLength={downloadTask.FileLength} ContentLenght={e.WebResponse.ContentLength}");
                 }
                 var fileInfo = new FileInfo(downloadTask.GetTargetPath());
-                if (fileInfo.Exists && fileInfo.Length == downloadTask.FileLength && ValidateFile(Path.Combine(downloadTask.GetTargetPath()), downloadTask.Md5))
+                if (fileInfo.Exists && fileInfo.Length == downloadTask.FileLength && ValidateFile(downloadTask.GetTargetPath(), downloadTask.Md5))
                 {
                     downloadTask.Validated = true;
                     e.Cancel = true;
@@ -402,7 +403,7 @@ namespace Install.Updater
                 }
                 else
                 {
-                    e.Path = Path.Combine(downloadTask.GetTempPath());
+                    e.Path = downloadTask.GetTempPath();
                     Helpers.Log($"Download to {e.Path}");
                 }
             };
@@ -439,7 +440,7 @@ namespace Install.Updater
             {
                 lock(syncLock)
                 {
-                    var percent = ((float)(e.TotalBytesReceived + range)) / ((float)(e.ContentLength + range)) * 100;
+                    var percent = (float)(e.TotalBytesReceived + range) / (e.ContentLength + range) * 100;
                     interaction.ReportProgress(new ProgressMessage
                     {
                         MessageType = messageType,
@@ -459,7 +460,6 @@ namespace Install.Updater
 
             try
             {
-                cancellationToken = interaction.CancellationToken;
                 using (cancellationToken.Register(() => { download.Cancel(); }))
                 {
                     download.Start(downloadTask.Uri, downloadTask.BytesWritten).Wait(interaction.CancellationToken);
