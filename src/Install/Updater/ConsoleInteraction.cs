@@ -110,8 +110,7 @@ namespace Install.Updater
 
             protected virtual void OnCancelled()
             {
-                var handler = Cancelled;
-                handler?.Invoke(this, EventArgs.Empty);
+                Cancelled?.Invoke(this, EventArgs.Empty);
             }
         }
     }
