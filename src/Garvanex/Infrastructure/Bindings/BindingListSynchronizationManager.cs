@@ -1,32 +1,22 @@
 using System;
 using System.Collections;
-using System.Collections.Generic;
-using System.ComponentModel;
 
 namespace Garvanex.Infrastructure.Bindings
 {
-    /// <typeparam name="T1">Wrapped entity type.</typeparam>
-    /// <typeparam name="T2">Entity type.</typeparam>
-    public class BindingListSynchronizationManager<T1, T2>
+    using System.ComponentModel;
+
+    public class BindingListSynchronizationManager
     {
-        private readonly Func<int, T2> _activator;
-        private readonly BindingList<T1> _source;
-        private readonly Func<int, T2> _updater;
-        protected readonly IList<T2> _target;
+        private readonly Func<object, object> _activator;
+        private readonly IBindingList _source;
+        private readonly Func<int, object> _updater;
+        protected readonly IList _target;
 
-        public BindingListSynchronizationManager(BindingList<T1> source, IList<T2> target, Func<T1, T2> activator, Func<int, T2> updater = null)
+        public BindingListSynchronizationManager(IBindingList source, IList target, Func<object, object> activator = null, Func<int, object> updater = null)
         {
             _source = source;
             _target = target;
-            _activator = x => activator(_source[x]);
-            _updater = updater;
-        }
-
-        public BindingListSynchronizationManager(BindingList<T1> source, IList<T2> target, Func<int, T2> activator, Func<int, T2> updater = null)
-        {
-            _source = source;
-            _target = target;
-            _activator = activator;
+            _activator = activator ?? (x => x);
             _updater = updater;
         }
 
@@ -40,16 +30,13 @@ namespace Garvanex.Infrastructure.Bindings
         /// </summary>
         public void Reset()
         {
-            using (Helpers.SuspendListChangedEvents((_target as BindingList<T2>)))
+            _target.Clear();
+
+            foreach (object item in _source)
             {
-                _target.Clear();
+                object newItem = this._activator(item);
 
-                for (int i = 0; i < this._source.Count; i++)
-                {
-                    var ei = this._activator(i);
-
-                    _target.Add(ei);
-                }
+                _target.Add(newItem);
             }
         }
 
@@ -79,9 +66,9 @@ namespace Garvanex.Infrastructure.Bindings
             _source.ListChanged -= SourceListChanged;
         }
 
-        public event EventHandler<BindingListChangedEventArgs<T2>> TargetListChanged;
+        public event EventHandler<BindingListChangedEventArgs> TargetListChanged;
 
-        protected virtual void OnTargetListChanged(BindingListChangedEventArgs<T2> e)
+        protected virtual void OnTargetListChanged(BindingListChangedEventArgs e)
         {
             TargetListChanged?.Invoke(this, e);
         }
@@ -93,44 +80,44 @@ namespace Garvanex.Infrastructure.Bindings
                 case ListChangedType.Reset:
                     Reset();
 
-                    OnTargetListChanged(new BindingListChangedEventArgs<T2>(ListChangedType.Reset));
+                    OnTargetListChanged(new BindingListChangedEventArgs(ListChangedType.Reset));
 
                     break;
 
                 case ListChangedType.ItemAdded:
-                    T2 ea = this._activator(e.NewIndex);
+                    object ea = this._activator(_source[e.NewIndex]);
 
                     _target.Insert(e.NewIndex, ea);
 
-                    OnTargetListChanged(new BindingListChangedEventArgs<T2>(ListChangedType.ItemAdded, ea, e.NewIndex));
+                    OnTargetListChanged(new BindingListChangedEventArgs(ListChangedType.ItemAdded, ea, e.NewIndex));
 
                     break;
 
                 case ListChangedType.ItemDeleted:
-                    T2 eb = _target[e.NewIndex];
+                    object eb = _target[e.NewIndex];
 
                     _target.RemoveAt(e.NewIndex);
 
-                    OnTargetListChanged(new BindingListChangedEventArgs<T2>(ListChangedType.ItemDeleted, eb, e.NewIndex));
+                    OnTargetListChanged(new BindingListChangedEventArgs(ListChangedType.ItemDeleted, eb, e.NewIndex));
 
                     break;
 
                 case ListChangedType.ItemChanged:
-                    T2 ec = _updater != null ? _updater(e.NewIndex) : _target[e.NewIndex];
+                    object ec = _updater != null ? _updater(e.NewIndex) : _target[e.NewIndex];
 
                     _target[e.NewIndex] = ec;
 
-                    OnTargetListChanged(new BindingListChangedEventArgs<T2>(ListChangedType.ItemChanged, ec, e.NewIndex));
+                    OnTargetListChanged(new BindingListChangedEventArgs(ListChangedType.ItemChanged, ec, e.NewIndex));
 
                     break;
 
                 case ListChangedType.ItemMoved:
-                    T2 ed = _updater != null ? _updater(e.NewIndex) : _target[e.OldIndex];
+                    object ed = _updater != null ? _updater(e.NewIndex) : _target[e.OldIndex];
 
                     _target.RemoveAt(e.OldIndex);
                     _target.Insert(e.NewIndex, ed);
 
-                    OnTargetListChanged(new BindingListChangedEventArgs<T2>(ListChangedType.ItemMoved, ed, e.NewIndex));
+                    OnTargetListChanged(new BindingListChangedEventArgs(ListChangedType.ItemMoved, ed, e.NewIndex));
                     break;
             }
         }
