@@ -85,39 +85,39 @@ namespace Garvanex.Infrastructure.Bindings
                     break;
 
                 case ListChangedType.ItemAdded:
-                    object ea = this._activator(_source[e.NewIndex]);
+                    object newItem = this._activator(_source[e.NewIndex]);
 
-                    _target.Insert(e.NewIndex, ea);
+                    _target.Insert(e.NewIndex, newItem);
 
-                    OnTargetListChanged(new BindingListChangedEventArgs(ListChangedType.ItemAdded, ea, e.NewIndex));
+                    OnTargetListChanged(new BindingListChangedEventArgs(ListChangedType.ItemAdded, newItem, e.NewIndex));
 
                     break;
 
                 case ListChangedType.ItemDeleted:
-                    object eb = _target[e.NewIndex];
+                    object deletedItem = _target[e.NewIndex];
 
                     _target.RemoveAt(e.NewIndex);
 
-                    OnTargetListChanged(new BindingListChangedEventArgs(ListChangedType.ItemDeleted, eb, e.NewIndex));
+                    OnTargetListChanged(new BindingListChangedEventArgs(ListChangedType.ItemDeleted, deletedItem, e.NewIndex));
 
                     break;
 
                 case ListChangedType.ItemChanged:
-                    object ec = _updater != null ? _updater(e.NewIndex) : _target[e.NewIndex];
+                    object updatedItem = _updater != null ? _updater(e.NewIndex) : _target[e.NewIndex];
 
-                    _target[e.NewIndex] = ec;
+                    _target[e.NewIndex] = updatedItem;
 
-                    OnTargetListChanged(new BindingListChangedEventArgs(ListChangedType.ItemChanged, ec, e.NewIndex));
+                    OnTargetListChanged(new BindingListChangedEventArgs(ListChangedType.ItemChanged, updatedItem, e.NewIndex));
 
                     break;
 
                 case ListChangedType.ItemMoved:
-                    object ed = _updater != null ? _updater(e.NewIndex) : _target[e.OldIndex];
+                    object movedItem = _updater != null ? _updater(e.NewIndex) : _target[e.OldIndex];
 
                     _target.RemoveAt(e.OldIndex);
-                    _target.Insert(e.NewIndex, ed);
+                    _target.Insert(e.NewIndex, movedItem);
 
-                    OnTargetListChanged(new BindingListChangedEventArgs(ListChangedType.ItemMoved, ed, e.NewIndex));
+                    OnTargetListChanged(new BindingListChangedEventArgs(ListChangedType.ItemMoved, movedItem, e.NewIndex));
                     break;
             }
         }

@@ -46,9 +46,9 @@ namespace Garvanex.Infrastructure.Bindings
 
                 for (int i = 0; i < this._source.Count; i++)
                 {
-                    var ei = this._activator(i);
+                    var newItem = this._activator(i);
 
-                    _target.Add(ei);
+                    _target.Add(newItem);
                 }
             }
         }
@@ -98,39 +98,39 @@ namespace Garvanex.Infrastructure.Bindings
                     break;
 
                 case ListChangedType.ItemAdded:
-                    T2 ea = this._activator(e.NewIndex);
+                    T2 newItem = this._activator(e.NewIndex);
 
-                    _target.Insert(e.NewIndex, ea);
+                    _target.Insert(e.NewIndex, newItem);
 
-                    OnTargetListChanged(new BindingListChangedEventArgs<T2>(ListChangedType.ItemAdded, ea, e.NewIndex));
+                    OnTargetListChanged(new BindingListChangedEventArgs<T2>(ListChangedType.ItemAdded, newItem, e.NewIndex));
 
                     break;
 
                 case ListChangedType.ItemDeleted:
-                    T2 eb = _target[e.NewIndex];
+                    T2 deletedItem = _target[e.NewIndex];
 
                     _target.RemoveAt(e.NewIndex);
 
-                    OnTargetListChanged(new BindingListChangedEventArgs<T2>(ListChangedType.ItemDeleted, eb, e.NewIndex));
+                    OnTargetListChanged(new BindingListChangedEventArgs<T2>(ListChangedType.ItemDeleted, deletedItem, e.NewIndex));
 
                     break;
 
                 case ListChangedType.ItemChanged:
-                    T2 ec = _updater != null ? _updater(e.NewIndex) : _target[e.NewIndex];
+                    T2 updatedItem = _updater != null ? _updater(e.NewIndex) : _target[e.NewIndex];
 
-                    _target[e.NewIndex] = ec;
+                    _target[e.NewIndex] = updatedItem;
 
-                    OnTargetListChanged(new BindingListChangedEventArgs<T2>(ListChangedType.ItemChanged, ec, e.NewIndex));
+                    OnTargetListChanged(new BindingListChangedEventArgs<T2>(ListChangedType.ItemChanged, updatedItem, e.NewIndex));
 
                     break;
 
                 case ListChangedType.ItemMoved:
-                    T2 ed = _updater != null ? _updater(e.NewIndex) : _target[e.OldIndex];
+                    T2 movedItem = _updater != null ? _updater(e.NewIndex) : _target[e.OldIndex];
 
                     _target.RemoveAt(e.OldIndex);
-                    _target.Insert(e.NewIndex, ed);
+                    _target.Insert(e.NewIndex, movedItem);
 
-                    OnTargetListChanged(new BindingListChangedEventArgs<T2>(ListChangedType.ItemMoved, ed, e.NewIndex));
+                    OnTargetListChanged(new BindingListChangedEventArgs<T2>(ListChangedType.ItemMoved, movedItem, e.NewIndex));
                     break;
             }
         }
