@@ -117,9 +117,8 @@ namespace Garvanex.Infrastructure.Bindings
         {
             var controlPropertyDescriptor = ReflectionHelpers.GetPropertyInfo(controlPropertySelector);
             var dataMember = ReflectionHelpers.GetPropertyPath(viewModelPropertySelector);
-            var dataSource = viewModel;
             var binding = new Binding(controlPropertyDescriptor.Name,
-                dataSource,
+                viewModel,
                 dataMember,
                 false,
                 dataSourceUpdateMode,
@@ -145,7 +144,7 @@ namespace Garvanex.Infrastructure.Bindings
                 };
             }
 
-            void OnBindingOnBindingComplete(object o, BindingCompleteEventArgs e)
+            void OnBindingComplete(object o, BindingCompleteEventArgs e)
             {
                 if (e.BindingCompleteContext == BindingCompleteContext.DataSourceUpdate)
                 {
@@ -155,7 +154,7 @@ namespace Garvanex.Infrastructure.Bindings
 
             if (refreshAfterDataSourceUpdate)
             {
-                binding.BindingComplete += OnBindingOnBindingComplete;
+                binding.BindingComplete += OnBindingComplete;
             }
 
             control.DataBindings.Add(binding);

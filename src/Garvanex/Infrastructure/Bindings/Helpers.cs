@@ -136,7 +136,7 @@ namespace Garvanex.Infrastructure.Bindings
             var focusedControl = FindFocusedControl(form);
             if (focusedControl == null) { return false; }
             if (form.CancelButton == focusedControl) { return true; }
-            return form as IDialogView is IDialogView dialog && focusedControl == dialog.CancelButton;
+            return form is IDialogView dialog && focusedControl == dialog.CancelButton;
         }
 
         /// <summary>

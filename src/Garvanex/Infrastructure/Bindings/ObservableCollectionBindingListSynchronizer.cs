@@ -59,7 +59,7 @@ namespace Garvanex.Infrastructure.Bindings
                         break;
 
                     case ListChangedType.ItemAdded:
-                        _collection.Insert(e.NewIndex, (T1)(object)_list[e.NewIndex]);
+                        _collection.Insert(e.NewIndex, _list[e.NewIndex]);
                         break;
 
                     case ListChangedType.ItemDeleted:
@@ -67,7 +67,7 @@ namespace Garvanex.Infrastructure.Bindings
                         break;
 
                     case ListChangedType.ItemChanged:
-                        _collection[e.NewIndex] = (T1)(object)_list[e.NewIndex];
+                        _collection[e.NewIndex] = _list[e.NewIndex];
                         break;
                 }
             }
@@ -88,12 +88,8 @@ namespace Garvanex.Infrastructure.Bindings
 
                     case NotifyCollectionChangedAction.Remove:
                         var oldIndex = e.OldStartingIndex;
-                        foreach (var item in e.OldItems)
-                        {
-                            // ReSharper disable once UnusedVariable
-                            var item_ = (T1)item;
+                        foreach (T1 item in e.OldItems)
                             _list.RemoveAt(oldIndex);
-                        }
                         break;
 
                     case NotifyCollectionChangedAction.Move:
@@ -107,7 +103,7 @@ namespace Garvanex.Infrastructure.Bindings
 
                     case NotifyCollectionChangedAction.Reset:
                         // first remove items from the list
-                        foreach (var itemToRemove in _list.Where(item => !_collection.Contains((T1)(object)item)).ToList())
+                        foreach (var itemToRemove in _list.Where(item => !_collection.Contains(item)).ToList())
                             _list.Remove(itemToRemove);
 
                         // then, add missing items from the list, and move existing to correct indexes

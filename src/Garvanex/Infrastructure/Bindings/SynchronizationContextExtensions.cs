@@ -33,7 +33,7 @@ namespace Garvanex.Infrastructure.Bindings
             return tcs.Task;
         }
 
-        public static Task PostAsync(this SynchronizationContext synchronizationContext, Action func)
+        public static Task PostAsync(this SynchronizationContext synchronizationContext, Action action)
         {
             var tcs = new TaskCompletionSource<bool>();
 
@@ -43,7 +43,7 @@ namespace Garvanex.Infrastructure.Bindings
                 {
                     try
                     {
-                        func();
+                        action();
 
                         tcs.TrySetResult(true);
                     }
@@ -90,7 +90,7 @@ namespace Garvanex.Infrastructure.Bindings
             return result;            
         }
 
-        public static Task SendAsync(this SynchronizationContext synchronizationContext, Action func)
+        public static Task SendAsync(this SynchronizationContext synchronizationContext, Action action)
         {
             var tcs = new TaskCompletionSource<bool>();
 
@@ -100,7 +100,7 @@ namespace Garvanex.Infrastructure.Bindings
                 {
                     try
                     {
-                        func();
+                        action();
 
                         tcs.TrySetResult(true);
                     }
