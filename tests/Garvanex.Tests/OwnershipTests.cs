@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Garvanex.Infrastructure.Utililities;
-using Garvanex.Infrastructure.Utililities.Garvanex.Infrastructure.Utilities;
 using Xunit;
 
 public class OwnershipTests
