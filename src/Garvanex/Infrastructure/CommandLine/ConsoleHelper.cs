@@ -30,13 +30,13 @@ namespace Garvanex.Infrastructure.CommandLine
 			if (!AttachConsole(-1))
 				AllocConsole();
 
-			var t = new IntPtr(7);
+			var consoleOutputHandle = new IntPtr(7);
 
 			var stdHandle = GetStdHandle(StdOutputHandle);
 
-			if (stdHandle != t)
+			if (stdHandle != consoleOutputHandle)
 			{
-				SetStdHandle(StdOutputHandle, t);
+				SetStdHandle(StdOutputHandle, consoleOutputHandle);
 			}
 		}
 

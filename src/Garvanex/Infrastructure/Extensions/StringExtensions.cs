@@ -37,8 +37,6 @@ namespace Garvanex.Infrastructure.Extensions
 		{
 			var chunks = text.Split('\t');
 
-			const string leadingChars = "";
-
 			var i = 0;
 			var lastIndex = chunks.Length - 1;
 
@@ -50,7 +48,7 @@ namespace Garvanex.Infrastructure.Extensions
 				i += 1;
 			}
 
-			return string.Join(leadingChars, chunks);
+			return string.Join(string.Empty, chunks);
 		}
 
 		public static IEnumerable<string> Split(this string text, int maxChunkSize)

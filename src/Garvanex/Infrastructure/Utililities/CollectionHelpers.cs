@@ -92,10 +92,10 @@ namespace Garvanex.Infrastructure.Utililities
       mergedCurrent = merged;
 
       //then do local changes to original old 
-      List<T> process = new List<T>();
-      process.AddRange(@new.Except(original, keyEqualityComparer));
-      process.AddRange(original);
-      mergedOld = process;
+      List<T> mergedOldItems = new List<T>();
+      mergedOldItems.AddRange(@new.Except(original, keyEqualityComparer));
+      mergedOldItems.AddRange(original);
+      mergedOld = mergedOldItems;
     }
 
     public static bool CheckUniqueness<T>(ICollection<T> items, T name, IUniquenessStrategy<T> uniquenessStrategy, out T nextItem)

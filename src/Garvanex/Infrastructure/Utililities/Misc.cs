@@ -136,8 +136,8 @@ namespace Garvanex.Infrastructure.Utililities
 		[Localizable(false)]
 		public static void SetRegistryValue(RegistryHive registryHive, string keyName, string valueName, RegistryView registryView, object value, RegistryValueKind registryValueKind = RegistryValueKind.Unknown)
 		{
-			var hklm 	= RegistryKey.OpenBaseKey(registryHive, registryView);
-			using var regKey 	= hklm.OpenSubKey(keyName, RegistryKeyPermissionCheck.ReadWriteSubTree) ?? hklm.CreateSubKey(keyName, RegistryKeyPermissionCheck.ReadWriteSubTree);
+			var baseKey 	= RegistryKey.OpenBaseKey(registryHive, registryView);
+			using var regKey 	= baseKey.OpenSubKey(keyName, RegistryKeyPermissionCheck.ReadWriteSubTree) ?? baseKey.CreateSubKey(keyName, RegistryKeyPermissionCheck.ReadWriteSubTree);
 			if (regKey == null)
 			{
 				throw new Exception("Unable to create registry key");
@@ -166,8 +166,8 @@ namespace Garvanex.Infrastructure.Utililities
 		[Localizable(false)]
 		public static void CreateRegistryKey(RegistryHive registryHive, string keyName, RegistryView registryView)
 		{
-			var hklm = RegistryKey.OpenBaseKey(registryHive, registryView);            
-			using var regKey = hklm.OpenSubKey(keyName, RegistryKeyPermissionCheck.ReadSubTree) ?? hklm.CreateSubKey(keyName);
+			var baseKey = RegistryKey.OpenBaseKey(registryHive, registryView);            
+			using var regKey = baseKey.OpenSubKey(keyName, RegistryKeyPermissionCheck.ReadSubTree) ?? baseKey.CreateSubKey(keyName);
 			if (regKey == null)
 			{
 				throw new Exception("Unable to create registry key");
@@ -191,8 +191,8 @@ namespace Garvanex.Infrastructure.Utililities
 		[Localizable(false)]
 		public static void DeleteRegistryValue(RegistryHive registryHive, string keyName, string valueName, RegistryView registryView)
 		{
-			var hklm 	= RegistryKey.OpenBaseKey(registryHive, registryView);
-			using var regKey 	= hklm.OpenSubKey(keyName, RegistryKeyPermissionCheck.ReadWriteSubTree);
+			var baseKey 	= RegistryKey.OpenBaseKey(registryHive, registryView);
+			using var regKey 	= baseKey.OpenSubKey(keyName, RegistryKeyPermissionCheck.ReadWriteSubTree);
 			if(regKey == null)
 			{
 				return;
@@ -217,8 +217,8 @@ namespace Garvanex.Infrastructure.Utililities
 		[Localizable(false)]
 		public static void DeleteRegistryKey(RegistryHive registryHive, string keyName, RegistryView registryView)
 		{
-			var hklm = RegistryKey.OpenBaseKey(registryHive, registryView);
-			hklm.DeleteSubKeyTree(keyName, throwOnMissingSubKey:false);
+			var baseKey = RegistryKey.OpenBaseKey(registryHive, registryView);
+			baseKey.DeleteSubKeyTree(keyName, throwOnMissingSubKey:false);
 		}
 
 		[Localizable(false)]
